@@ -53,7 +53,7 @@ namespace XNAViewer
 
             // Run blocks until the game exits, so it runs on its own thread to keep the UI thread
             // free.
-            new Thread(StartGameLoop).Start(game);
+            new Thread(StartGameLoop) { IsBackground = true }.Start(game);
 
             lblInfo.Visible = false;
         }
