@@ -22,13 +22,22 @@ namespace XNAViewer
         }
 
         /// <summary>
-        /// Losing the handle stops the game, since Draw presents to that handle.
+        /// Losing the handle stops the game, since Draw presents to that handle; while the handle is
+        /// only recreated, the game pauses until HandleCreated resumes it.
         /// </summary>
         void XNAViewer_HandleDestroyed(object sender, EventArgs e) 
         {
-            if (component != null)
+            // Waits for a Draw in progress on the game thread, which presents to this handle.
+            lock (this)
             {
-                StopGame(false);
+                if (component != null && RecreatingHandle)
+                {
+                    PauseGame();
+                }
+                else if (component != null)
+                {
+                    StopGame(false);
+                }
             }
         }
 
@@ -75,9 +84,11 @@ namespace XNAViewer
 
         void StopGame(bool disposing)
         {
-            // Pauses before exiting so Update stops running game logic during shutdown.
+            // Exits while paused, then resumes so that an Update blocked by the pause returns and the
+            // game thread sees Exit and ends.
             component.PauseGame();
             component.Game.Exit();
+            component.ResumeGame();
 
             component.Dispose();
             component = null;
@@ -189,11 +200,16 @@ namespace XNAViewer
 
         public override void Draw(GameTime gameTime)
         {
-            if (!Control.Disposing)
+            // HandleDestroyed takes this lock before the UI thread lets the handle go, and a handle that
+            // does not exist is not presented to, so the game thread never creates one.
+            lock (Control)
             {
-                // Each frame is presented into this control's window handle, so the game renders
-                // inside the host rather than in its own window.
-                Game.GraphicsDevice.Present(Control.Handle);
+                if (!Control.Disposing && Control.IsHandleCreated)
+                {
+                    // Each frame is presented into this control's window handle, so the game renders
+                    // inside the host rather than in its own window.
+                    Game.GraphicsDevice.Present(Control.Handle);
+                }
             }
 
             base.Draw(gameTime);

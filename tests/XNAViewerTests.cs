@@ -12,12 +12,43 @@ namespace XNAViewer.Tests
         {
             public volatile int Updates;
             public volatile Thread UpdateThread;
+            public volatile Exception DrawError;
 
             protected override void Update(GameTime gameTime)
             {
                 base.Update(gameTime);
                 UpdateThread = Thread.CurrentThread;
                 Updates++;
+            }
+
+            protected override void Draw(GameTime gameTime)
+            {
+                try
+                {
+                    base.Draw(gameTime);
+                }
+                catch (Exception error)
+                {
+                    DrawError = error;
+                }
+            }
+        }
+
+        // Holds the frame in Draw, ahead of the viewer's component, until released.
+        class BlockingComponent : DrawableGameComponent
+        {
+            public readonly ManualResetEventSlim Drawing = new ManualResetEventSlim();
+            public readonly ManualResetEventSlim Release = new ManualResetEventSlim();
+
+            public BlockingComponent(Game game)
+                : base(game)
+            {
+            }
+
+            public override void Draw(GameTime gameTime)
+            {
+                Drawing.Set();
+                Release.Wait();
             }
         }
 
@@ -96,14 +127,19 @@ namespace XNAViewer.Tests
         }
 
         [Fact]
-        public void DisposingTheHostFormStopsTheGame()
+        public void DisposingTheHostFormWhileAFrameIsDrawnStopsTheGame()
         {
-            RunUntilUpdated(game);
+            var blocking = new BlockingComponent(game);
+            game.Components.Add(blocking);
+            viewer.RunGame(game);
+            Assert.True(blocking.Drawing.Wait(10000));
 
             form.Dispose();
+            blocking.Release.Set();
 
             Assert.True(game.UpdateThread.Join(10000));
-            Assert.Empty(game.Components);
+            Assert.Same(blocking, Assert.Single(game.Components));
+            Assert.Null(game.DrawError);
         }
 
         [Fact]
@@ -116,6 +152,7 @@ namespace XNAViewer.Tests
             viewer.StopGame();
 
             Assert.True(game.UpdateThread.IsBackground);
+            Assert.True(game.UpdateThread.Join(10000));
         }
     }
 }
