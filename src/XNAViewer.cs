@@ -166,7 +166,7 @@ namespace XNAViewer
         /// <summary>
         /// Starts signalled, so the game runs immediately after RunGame.
         /// </summary>
-        private ManualResetEvent ManualResetEvent = new ManualResetEvent(true);
+        private ManualResetEvent Unpaused = new ManualResetEvent(true);
 
         public XNAViewerComponent(Game game, Control control)
             : base(game)
@@ -181,19 +181,19 @@ namespace XNAViewer
 
         public void PauseGame()
         {
-            ManualResetEvent.Reset();
+            Unpaused.Reset();
         }
 
         public void ResumeGame()
         {
-            ManualResetEvent.Set();
+            Unpaused.Set();
         }
 
         public override void Update(GameTime gameTime)
         {
             // Blocks the game thread while paused; with the event reset, Update never returns
             // until ResumeGame sets it again.
-            ManualResetEvent.WaitOne();
+            Unpaused.WaitOne();
 
             base.Update(gameTime);
         }
